@@ -14,8 +14,7 @@ namespace ScreenCapture
             //!< get the application version
             String version = null;
             System.Version v = new System.Version(Application.ProductVersion);
-            // The "#" format prints nothing for zero, so version 1.0.3 becomes "1..3.".
-            version = String.Format("{0:#}.{1:#}.{2:#}.", v.Major, v.Minor, v.Build);
+            version = String.Format("{0}.{1}.{2}.", v.Major, v.Minor, v.Build);
             if (SingleInstance.ThisProcessIsAlreadyRunning())
             {
                 SingleInstance.SetFocusToPreviousInstance(version);
