@@ -99,9 +99,8 @@ namespace ScreenCapture
         {
             try
             {
-                // All later drawing and visibility changes go through m_Handle; if no form is
-                // active, the catch only shows a message and m_Handle stays null.
-                m_Handle = Form.ActiveForm;
+                // All later drawing and visibility changes go through m_Handle, this form.
+                m_Handle = this;
                 m_Handle.TopMost = false;
                 // TopMost doubles as the "overlay shown" flag; the Esc and Ctrl+Shift+C checks
                 // read it.
