@@ -550,6 +550,7 @@ namespace ScreenCapture
                         if (m_bControlKeyDown) { e.Handled = true; return; }
                         m_bControlKeyDown = true;
                     }
+                    else if ((key == Keys.LShiftKey) || (key == Keys.RShiftKey)) { m_bShiftKeyDown = true; }
                     else { m_bControlKeyDown = false; }
                 }
                 else

@@ -86,6 +86,11 @@ namespace ScreenCapture.Tests
             m_Form.Opacity = 0.3;
             ShowOverlay();
             Assert.Equal(0.3, m_Form.Opacity, 2);
+
+            //!< Shift may be pressed before Ctrl
+            m_Form.TopMost = false;
+            User("keydown shift", "keydown ctrl", "keydown c", "keyup c", "keyup ctrl", "keyup shift");
+            Assert.True(m_Form.TopMost);
         }
 
         [Fact]
