@@ -179,6 +179,7 @@ namespace ScreenCapture
 
                     Form f = m_Handle;
                     Graphics myGraphics = f.CreateGraphics();
+                    myGraphics.Dispose();
 
                     f.Invalidate();
                 } 
@@ -198,7 +199,7 @@ namespace ScreenCapture
                 try
                 {
                     myGraphics = f.CreateGraphics();
-
+                    myGraphics.Dispose();
                 }
                 catch (Exception)
                 {
@@ -353,7 +354,8 @@ namespace ScreenCapture
                     System.Drawing.Brush bgb = Brushes.Red;
                     Region rback = new Region(rect1);
                     e.Graphics.FillRegion(bgb, rback);
-                    e.Graphics.DrawRectangle(new Pen(Color.Transparent), rect1);
+                    rback.Dispose();
+                    e.Graphics.DrawRectangle(Pens.Transparent, rect1);
                     e.Graphics.DrawString(m_strAbout, m_FontSizeAbout, Brushes.White, rect2, System.Drawing.StringFormat.GenericTypographic);
                 }
 
@@ -446,6 +448,7 @@ namespace ScreenCapture
                 bmpScreenShot = new Bitmap(rc.Width, rc.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                 Graphics screenShot = Graphics.FromImage(bmpScreenShot);
                 screenShot.CopyFromScreen(rc.Left, rc.Top, 0, 0, rc.Size, CopyPixelOperation.SourceCopy);
+                screenShot.Dispose();
             }
             catch (Exception)
             {
@@ -492,7 +495,9 @@ namespace ScreenCapture
                 m_strSize = "[0x0]" + m_strInfoText;
 
                 //!< Clear window
-                m_Handle.CreateGraphics().Clear(System.Drawing.Color.Black);
+                Graphics myGraphics = m_Handle.CreateGraphics();
+                myGraphics.Clear(System.Drawing.Color.Black);
+                myGraphics.Dispose();
                 m_TmpRectangleBox = ResetRectangle(m_TmpRectangleBox);
                 m_RectangleBox = ResetRectangle(m_RectangleBox);
                 m_Cursor = Cursors.Arrow;
