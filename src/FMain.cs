@@ -200,6 +200,7 @@ namespace ScreenCapture
                 {
                     myGraphics = f.CreateGraphics();
                     myGraphics.Dispose();
+
                 }
                 catch (Exception)
                 {
