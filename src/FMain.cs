@@ -177,11 +177,7 @@ namespace ScreenCapture
                     // selection is committed there.
                     programState = ProgramState.Idle;
 
-                    Form f = m_Handle;
-                    Graphics myGraphics = f.CreateGraphics();
-                    myGraphics.Dispose();
-
-                    f.Invalidate();
+                    m_Handle.Invalidate();
                 } 
             }
             catch (Exception)
@@ -194,20 +190,6 @@ namespace ScreenCapture
         {
             try
             {
-                Form f = m_Handle;
-                Graphics myGraphics;
-                try
-                {
-                    myGraphics = f.CreateGraphics();
-                    myGraphics.Dispose();
-
-                }
-                catch (Exception)
-                {
-                }
-       
-
-
                 //!< Check if it is in the program state
                 if ((e.Button == MouseButtons.Left) && (programState == ProgramState.Drawing))
                 {
@@ -258,7 +240,7 @@ namespace ScreenCapture
                     }
 
                     //!< Invalidate form
-                    f.Invalidate();
+                    m_Handle.Invalidate();
                 }
                 else if ((e.Button == MouseButtons.Left) && (programState == ProgramState.Moving))
                 {
@@ -302,7 +284,7 @@ namespace ScreenCapture
                     }
 
                     //!< Invalidate form
-                    f.Invalidate();
+                    m_Handle.Invalidate();
 
                     //!< Update start point position
                     m_StartPoint = e.Location;
