@@ -330,16 +330,15 @@ namespace ScreenCapture
                 //!< Display help on the bottom of the screen
                 if (m_bHelpEnabled)
                 {
-                    // The help panel fills the bottom 200 px; rect2 starts the text 10 px in from
-                    // the left and 10 px below the panel top.
-                    Rectangle rect1 = new Rectangle(0, m_ScreenWindow.Height - 200, m_ScreenWindow.Width, 200);
-                    Rectangle rect2 = new Rectangle(10, m_ScreenWindow.Height - 190, m_ScreenWindow.Width, 200);
-                    System.Drawing.Brush bgb = Brushes.Red;
-                    Region rback = new Region(rect1);
-                    e.Graphics.FillRegion(bgb, rback);
-                    rback.Dispose();
-                    e.Graphics.DrawRectangle(Pens.Transparent, rect1);
-                    e.Graphics.DrawString(m_strAbout, m_FontSizeAbout, Brushes.White, rect2, System.Drawing.StringFormat.GenericTypographic);
+                    // The help panel fills the bottom 200 px; rectHelpText starts the text 10 px in
+                    // from the left and 10 px below the panel top.
+                    Rectangle rectHelp = new Rectangle(0, m_ScreenWindow.Height - 200, m_ScreenWindow.Width, 200);
+                    Rectangle rectHelpText = new Rectangle(10, m_ScreenWindow.Height - 190, m_ScreenWindow.Width, 200);
+                    Region regionHelp = new Region(rectHelp);
+                    e.Graphics.FillRegion(Brushes.Red, regionHelp);
+                    regionHelp.Dispose();
+                    e.Graphics.DrawRectangle(Pens.Transparent, rectHelp);
+                    e.Graphics.DrawString(m_strAbout, m_FontSizeAbout, Brushes.White, rectHelpText, System.Drawing.StringFormat.GenericTypographic);
                 }
 
                 //!< Check program state
