@@ -469,7 +469,7 @@ namespace ScreenCapture
         }
 
         //!< Hide window
-        private void HideWindowWithDimmer(bool m_bWithDimmer)
+        private void HideWindowWithDimmer(bool bWithDimmer)
         {
             try
             {
@@ -485,7 +485,7 @@ namespace ScreenCapture
                 m_Cursor = Cursors.Arrow;
 
                 //!< Reset visibility
-                DimmerOut(m_bWithDimmer);
+                DimmerOut(bWithDimmer);
             }
             catch (Exception)
             {
@@ -600,12 +600,12 @@ namespace ScreenCapture
         }
 
         //!< DIM OUT OR CLOSE WITHOUT DIMMER
-        private void DimmerOut(bool m_bTmpWithDimmer)
+        private void DimmerOut(bool bWithDimmer)
         {
             try
             {
                 //!< Fade out dimmer
-                if (m_bTmpWithDimmer)
+                if (bWithDimmer)
                 {
                     // Stops at the last positive step; the form is then hidden regardless.
                     for (double i = m_Dimmer; i > 0; i -= m_DimmerSpeed)
