@@ -390,7 +390,7 @@ namespace ScreenCapture
             try
             {
                 //!< ESC key is pressed, hide the window
-                if ((e.KeyChar == 27) && m_Handle.TopMost)
+                if ((e.KeyChar == (char)Keys.Escape) && m_Handle.TopMost)
                 {
                     HideWindowWithDimmer(true);
                 }
